@@ -1,0 +1,9 @@
+namespace TeldeDor.FileSharing
+{
+    public enum FileSystemObjectType
+    {
+        Drive,
+        Directory,
+        File
+    }
+}
