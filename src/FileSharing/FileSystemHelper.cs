@@ -14,8 +14,10 @@ namespace TeldeDor.FileSharing
         public static string NextAvailableFilename(string path)
         {
             if (!File.Exists(path)) return path;
-            if (Path.HasExtension(path)) return GetNextFilename(path.Insert(path.LastIndexOf(Path.GetExtension(path)), numberPattern));
-            return GetNextFilename(path + numberPattern);
+            // Braces in the path are doubled so that string.Format keeps them as they are.
+            string escaped = path.Replace("{", "{{").Replace("}", "}}");
+            if (Path.HasExtension(escaped)) return GetNextFilename(escaped.Insert(escaped.LastIndexOf(Path.GetExtension(escaped)), numberPattern));
+            return GetNextFilename(escaped + numberPattern);
         }
 
         private static string GetNextFilename(string pattern)
