@@ -68,16 +68,21 @@ namespace TeldeDor.FileSharing
                 formdata.Add(new StreamContent(fileStream), "file", key);
 
                 bool keepTracking = true;
+                Task tracker = Task.CompletedTask;
                 if (OnFileUploadProgress != null)
                 {
                     log.Info($"onFileUploadProgress was specified -> tracking upload progress");
                     // The lambda captures keepTracking, so the ref points to that shared variable
                     // and the write after PostAsync ends the loop. Callbacks run on a pool thread,
                     // not the caller's context.
-                    new Task(() => TrackProgress(key, fileStream, OnFileUploadProgress, ref keepTracking)).Start();
+                    tracker = new Task(() => TrackProgress(key, fileStream, OnFileUploadProgress, ref keepTracking));
+                    tracker.Start();
                 }
                 HttpResponseMessage resp = await httpClient.PostAsync(filesharingHost, formdata);
                 keepTracking = false;
+                // The tracker reads fileStream, so it must end before the using block disposes the
+                // stream. WhenAny waits without rethrowing an exception from the callback.
+                await Task.WhenAny(tracker);
 
                 if (resp.IsSuccessStatusCode)
                 {
@@ -139,21 +144,30 @@ namespace TeldeDor.FileSharing
         }
 
         /// <summary>
-        /// Expects a JSON error body with a "message" property.
+        /// Takes the "message" property of a JSON error body; any other body is returned as it is.
         /// </summary>
         private static async Task<string> GetErrorMessageFromResponse(HttpResponseMessage response)
         {
             string content = await response.Content.ReadAsStringAsync();
-            var json = JsonDocument.Parse(content);
-            json.RootElement.TryGetProperty("message", out JsonElement message);
-            string result = message.GetString();
-            return result;
+            try
+            {
+                var json = JsonDocument.Parse(content);
+                if (json.RootElement.TryGetProperty("message", out JsonElement message))
+                {
+                    string result = message.GetString();
+                    return result;
+                }
+            }
+            catch (JsonException)
+            {
+            }
+            return content;
         }
 
         public async Task DownloadFile(string s3FileKey, FileInfo fileInfo, Action<UploadProgressEventArgs> OnFileDownloadProgress)
         {
             Uri fileUri = new Uri(filesharingHost, s3FileKey);
-            using (var response = httpClient.GetAsync(fileUri, HttpCompletionOption.ResponseHeadersRead).Result)
+            using (var response = await httpClient.GetAsync(fileUri, HttpCompletionOption.ResponseHeadersRead))
             {
                 response.EnsureSuccessStatusCode();
                 // Percentages are computed against the Content-Length header.
