@@ -105,15 +105,15 @@ namespace TeldeDor.FileSharing
         /// </summary>
         private void TrackProgress(string fileKey, Stream stream, Action<UploadProgressEventArgs> OnUploadProgress, ref bool keepTracking)
         {
-            int i = -1;
+            int lastProgress = -1;
             while (keepTracking)
             {
-                int x = (int)Math.Round(100 * ((double)stream.Position / stream.Length));
-                if (x != i)
+                int progress = (int)Math.Round(100 * ((double)stream.Position / stream.Length));
+                if (progress != lastProgress)
                 {
-                    OnUploadProgress.Invoke(new UploadProgressEventArgs(fileKey, stream.Length, x));
+                    OnUploadProgress.Invoke(new UploadProgressEventArgs(fileKey, stream.Length, progress));
                 }
-                i = x;
+                lastProgress = progress;
                 Thread.Sleep(UPLOAD_PROGRESS_INTERVAL);
             }
         }
