@@ -154,8 +154,7 @@ namespace TeldeDor.FileSharing
                 var json = JsonDocument.Parse(content);
                 if (json.RootElement.TryGetProperty("message", out JsonElement message))
                 {
-                    string result = message.GetString();
-                    return result;
+                    return message.GetString();
                 }
             }
             catch (JsonException)
